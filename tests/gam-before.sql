@@ -1,0 +1,20 @@
+-- The GAM schema before 2021, in its plainest form: what the reorganization upgrades.
+CREATE SCHEMA gam;
+CREATE TABLE gam.RoleAppTypePrmProp (RoleAppTypePrmPropValue VARCHAR(254));
+CREATE TABLE gam.AppMenuProp (APPMnuPropValue VARCHAR(254));
+CREATE TABLE gam.AppMenuOptionProp (AppMnuOptPropValue VARCHAR(254));
+CREATE TABLE gam.RoleProp (RolePropValue VARCHAR(254));
+CREATE TABLE gam.ApplicationProp (AppPropValue VARCHAR(254));
+CREATE TABLE gam.RepositoryProp (RepPropVal VARCHAR(254));
+CREATE TABLE gam."User" (UserGUID CHAR(40) NOT NULL, PRIMARY KEY(UserGUID));
+CREATE TABLE gam.UserAtt (UserAttVal VARCHAR(254));
+CREATE TABLE gam.UserAttMultiValue (UserAttMVVal VARCHAR(254));
+CREATE TABLE gam.AuthenticationTypeProp (AutTypePropValue VARCHAR(254));
+CREATE TABLE gam.AppPermissionProp (AppPrmPropValue VARCHAR(254));
+CREATE TABLE gam.RoleAppPrmProp (RoleAppPrmPropValue VARCHAR(254));
+CREATE TABLE gam.UserAppPrmProp (UserAppPrmPropValue VARCHAR(254));
+CREATE TABLE gam.SecurityPolicyProp (SecPolPropValue VARCHAR(254));
+CREATE TABLE gam.UserMemAppRoleProp (UserMemAppRolePropValue VARCHAR(254));
+CREATE TABLE gam.UserMemRoleProp (UserMemRolePropValue VARCHAR(254));
+CREATE TABLE gam.EventSuscriptionProp (EveSusPropValue VARCHAR(254));
+CREATE TABLE gam.UserRepositoryProp (UserRepPropValue VARCHAR(254));

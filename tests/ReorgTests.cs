@@ -41,6 +41,25 @@ namespace Tests
          Assert.Equal(3L, Scalar("SELECT (SELECT COUNT(*) FROM gam.\"User\") + (SELECT COUNT(*) FROM gam.RoleProp)")) ;
       }
 
+      [Fact]
+      public void RefusesADatabaseAlreadyUpgraded( )
+      {
+         OldSchema("") ;
+         new reorg().execute() ;
+         reorg again = new reorg() ;
+         again.execute() ;
+         Assert.Equal("Column UserTOTPSecretKey already exists in table User", again.CheckError) ;
+         foreach ( String userProp in new String[] {"CREATE TABLE gam.UserProp (UserGUID CHAR(40))", "CREATE VIEW gam.UserProp AS SELECT UserGUID FROM gam.\"User\""} )
+         {
+            OldSchema(userProp) ;
+            reorg refused = new reorg() ;
+            refused.execute() ;
+            Assert.Equal("Table UserProp already exists", refused.CheckError) ;
+            Assert.Equal(17L, Columns("character_maximum_length = 254")) ;
+            Assert.Equal(1L, Columns("table_name = 'User'")) ;
+         }
+      }
+
    }
 
 }

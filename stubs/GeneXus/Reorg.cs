@@ -10,6 +10,7 @@ namespace GeneXus.Reorg
       protected IGxContext context ;
       protected bool IsMain ;
       protected ReorgExecute ReorgExecute ;
+      public String CheckError ;
       protected GXReorganization( )
       {
          ReorgExecute = new ReorgExecute(this) ;
@@ -42,6 +43,7 @@ namespace GeneXus.Reorg
 
       protected void SetCheckError( String msg )
       {
+         CheckError = msg ;
       }
 
       protected void SetMsg( int id ,

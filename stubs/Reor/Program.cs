@@ -18,6 +18,11 @@ namespace Reor
             Console.WriteLine(e.Message) ;
             return 1 ;
          }
+         if ( reorganization.CheckError != null )
+         {
+            Console.WriteLine(reorganization.CheckError) ;
+            return 1 ;
+         }
          Console.WriteLine("Reorganization completed") ;
          return 0 ;
       }

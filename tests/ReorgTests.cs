@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
+using GeneXus.Reorg;
 using Jalnora.Security.API;
 using Npgsql;
 using Xunit;
@@ -10,6 +11,13 @@ namespace Tests
 {
    public class ReorgTests
    {
+      StringWriter output = new StringWriter() ;
+      public ReorgTests( )
+      {
+         GXReorganization.Options = new String[] {} ;
+         Console.SetOut(output) ;
+      }
+
       static NpgsqlDataSource db = NpgsqlDataSource.Create(JsonSerializer.Deserialize<Dictionary<String, String>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "datastores.json")))["Default"]) ;
       static long Scalar( String stmt )
       {
@@ -58,6 +66,45 @@ namespace Tests
             Assert.Equal(17L, Columns("character_maximum_length = 254")) ;
             Assert.Equal(1L, Columns("table_name = 'User'")) ;
          }
+      }
+
+      [Fact]
+      public void CountsOnly( )
+      {
+         GXReorganization.Options = new String[] {"-recordcount"} ;
+         OldSchema("INSERT INTO gam.UserAtt VALUES ('a'), ('b')") ;
+         new reorg().execute() ;
+         Assert.Contains("UserAtt: 2 records", output.ToString()) ;
+         Assert.Contains("UserRepositoryProp: 0 records", output.ToString()) ;
+         Assert.Equal(17L, Columns("character_maximum_length = 254")) ;
+         Assert.Equal(0L, Columns("table_name = 'userprop'")) ;
+      }
+
+      [Fact]
+      public void WithoutTheCheckCreatesUserPropAnew( )
+      {
+         GXReorganization.Options = new String[] {"-nocheck"} ;
+         OldSchema("CREATE TABLE gam.UserProp (UserGUID CHAR(40)) ; INSERT INTO gam.UserProp VALUES ('u1')") ;
+         new reorg().execute() ;
+         Assert.Equal(4L, Columns("table_name = 'userprop'")) ;
+         Assert.Equal(1L, Columns("table_name = 'userprop' AND column_name = 'userpropvalue' AND character_maximum_length = 2048")) ;
+         Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM gam.UserProp")) ;
+      }
+
+      [Fact]
+      public void ResumesAfterTheBlockThatFailed( )
+      {
+         GXReorganization.Options = new String[] {"-nocheck"} ;
+         OldSchema("ALTER TABLE gam.\"User\" ADD UserTOTPEnable BOOLEAN") ;
+         Assert.Throws<PostgresException>(() => new reorg().execute()) ;
+         Assert.EndsWith("Updating table User" + Environment.NewLine, output.ToString()) ;
+         Scalar("ALTER TABLE gam.\"User\" DROP UserTOTPEnable ; SELECT 0") ;
+         GXReorganization.Options = new String[] {"-resume"} ;
+         output.GetStringBuilder().Clear() ;
+         new reorg().execute() ;
+         Assert.StartsWith("Updating table User" + Environment.NewLine, output.ToString()) ;
+         Assert.Equal(0L, Columns("character_maximum_length = 254")) ;
+         Assert.Equal(18L, Columns("character_maximum_length = 2048")) ;
       }
 
    }

@@ -1,12 +1,14 @@
 // Stand-in for the GeneXus .NET runtime: the base of a reorganization, the runner of its blocks, and its messages.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using GeneXus.Application;
 namespace GeneXus.Reorg
 {
    public abstract class GXReorganization
    {
+      public static String[] Options = new String[] {} ;
       protected IGxContext context ;
       protected bool IsMain ;
       protected ReorgExecute ReorgExecute ;
@@ -20,19 +22,19 @@ namespace GeneXus.Reorg
 
       public abstract void cleanup( ) ;
 
-      protected bool IsResumeMode( )
+      protected internal bool IsResumeMode( )
       {
-         return false ;
+         return Array.IndexOf(Options, "-resume") >= 0 ;
       }
 
       protected bool MustRunCheck( )
       {
-         return true ;
+         return Array.IndexOf(Options, "-nocheck") < 0 ;
       }
 
       protected bool PrintOnlyRecordCount( )
       {
-         return false ;
+         return Array.IndexOf(Options, "-recordcount") >= 0 ;
       }
 
       protected void PrintRecordCount( String table ,
@@ -73,13 +75,24 @@ namespace GeneXus.Reorg
 
       public void SubmitAll( )
       {
+         String status = Path.Combine(AppContext.BaseDirectory, "reorg.status") ;
+         if ( ! reorg.IsResumeMode( ) )
+         {
+            File.Delete(status) ;
+         }
+         String[] done = File.Exists(status) ? File.ReadAllLines(status) : new String[] {} ;
          try
          {
             foreach ( KeyValuePair<int, (String method, Object[] parms)> block in blocks )
             {
-               Console.WriteLine(Messages[block.Key]) ;
-               reorg.GetType().GetMethod(block.Value.method).Invoke(reorg, BindingFlags.DoNotWrapExceptions, null, block.Value.parms, null) ;
+               if ( Array.IndexOf(done, block.Key.ToString()) < 0 )
+               {
+                  Console.WriteLine(Messages[block.Key]) ;
+                  reorg.GetType().GetMethod(block.Value.method).Invoke(reorg, BindingFlags.DoNotWrapExceptions, null, block.Value.parms, null) ;
+                  File.AppendAllText(status, block.Key + Environment.NewLine) ;
+               }
             }
+            File.Delete(status) ;
          }
          finally
          {

@@ -1,5 +1,6 @@
 // Stand-in for GeneXus's reorganization host: runs the reorganization and tells how it ended.
 using System;
+using GeneXus.Reorg;
 using Jalnora.Security.API;
 namespace Reor
 {
@@ -7,6 +8,7 @@ namespace Reor
    {
       public static int Main( String[] args )
       {
+         GXReorganization.Options = args ;
          reorg reorganization = new reorg() ;
          try
          {
